@@ -28,7 +28,7 @@ namespace XPerfDataExtensions.Syscalls
         /// </summary>
         private readonly Dictionary<uint, SyscallStart> syscallsInProgress;
         private readonly HashSet<Guid> requiredProviders;
-        private CurrentThreadContext currentThreadIndex;
+        private CurrentThreadContext currentThreadContext;
 
         /// <inheritdoc/>
         public override string Description => "Syscall information.";
@@ -61,7 +61,7 @@ namespace XPerfDataExtensions.Syscalls
         {
             // The thread context must exist before any event is dispatched, since GetThreadId
             // reads it for events without a thread id.
-            this.currentThreadIndex = new CurrentThreadContext(session);
+            this.currentThreadContext = new CurrentThreadContext(session);
             return this.OnSessionConnectCore(session);
         }
 
@@ -92,14 +92,14 @@ namespace XPerfDataExtensions.Syscalls
             switch (opCode)
             {
                 case BaseSyscallDataCooker.PerfInfoEnterId:
-                    uint enterId = this.GetThreadId(ref eventRecord);
+                    uint enterThreadId = this.GetThreadId(ref eventRecord);
 
                     // Don't worry about if it's already in the dictionary.  Just replace it.
                     SyscallStart existingStart;
                     // The looked-up value is not used; a second enter on the same thread before
                     // its exit simply overwrites the pending start, so only the latest enter is
                     // ever paired.
-                    this.syscallsInProgress.TryGetValue(enterId, out existingStart);
+                    this.syscallsInProgress.TryGetValue(enterThreadId, out existingStart);
 
                     int hr;
                     // Parsing happens before the pending start is replaced, so a malformed enter
@@ -112,7 +112,7 @@ namespace XPerfDataExtensions.Syscalls
                     }
 
                     // adding syscall start data
-                    this.syscallsInProgress[enterId] = new SyscallStart
+                    this.syscallsInProgress[enterThreadId] = new SyscallStart
                     {
                         StartTime = CursorHelpers.GetCurrentTimeStamp(cursor),
                         SyscallAddress = syscallAddress,
@@ -129,25 +129,25 @@ namespace XPerfDataExtensions.Syscalls
                         return hr;
                     }
 
-                    uint exitMarkId = this.GetThreadId(ref eventRecord);
+                    uint exitThreadId = this.GetThreadId(ref eventRecord);
 
                     // An exit with no pending enter on its thread, such as one whose enter
                     // preceded the trace, produces no record and is silently dropped.
-                    if (this.syscallsInProgress.TryGetValue(exitMarkId, out SyscallStart pageFaultStart))
+                    if (this.syscallsInProgress.TryGetValue(exitThreadId, out SyscallStart syscallStart))
                     {
                         Timestamp endTime = CursorHelpers.GetCurrentTimeStamp(cursor);
                         this.ProcessDataElement(new SyscallData
                         {
-                            StartTime = pageFaultStart.StartTime,
+                            StartTime = syscallStart.StartTime,
                             EndTime = endTime,
-                            SyscallAddress = pageFaultStart.SyscallAddress,
+                            SyscallAddress = syscallStart.SyscallAddress,
                             ReturnValue = resultCode,
-                            ThreadId = exitMarkId,
+                            ThreadId = exitThreadId,
                         });
 
                         // Removing the entry keeps each enter paired with at most one exit; a
                         // later exit on the thread finds nothing and is ignored.
-                        this.syscallsInProgress.Remove(exitMarkId);
+                        this.syscallsInProgress.Remove(exitThreadId);
                     }
                     break;
 
@@ -281,8 +281,8 @@ namespace XPerfDataExtensions.Syscalls
 
             // This relies on the CPU-to-thread context created at session connect, so events must
             // not arrive before OnSessionConnect.
-            uint cpuValue = this.currentThreadIndex.GetCpuValue(ref eventRecord);
-            return this.currentThreadIndex[cpuValue];
+            uint cpuValue = this.currentThreadContext.GetCpuValue(ref eventRecord);
+            return this.currentThreadContext[cpuValue];
         }
 
         // This is an opinionated struct that contains data from a syscall start and
