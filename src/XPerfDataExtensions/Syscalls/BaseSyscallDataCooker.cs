@@ -95,16 +95,9 @@ namespace XPerfDataExtensions.Syscalls
                     uint enterThreadId = this.GetThreadId(ref eventRecord);
 
                     // Don't worry about if it's already in the dictionary.  Just replace it.
-                    SyscallStart existingStart;
-                    // The looked-up value is not used; a second enter on the same thread before
-                    // its exit simply overwrites the pending start, so only the latest enter is
-                    // ever paired.
-                    this.syscallsInProgress.TryGetValue(enterThreadId, out existingStart);
-
-                    int hr;
                     // Parsing happens before the pending start is replaced, so a malformed enter
                     // leaves any earlier pending start for this thread in place.
-                    hr = this.ParseEnterEvent(cursor, eventSize, pEvent, out ulong syscallAddress);
+                    int hr = this.ParseEnterEvent(cursor, eventSize, pEvent, out ulong syscallAddress);
 
                     if (ErrorHandler.Failed(hr))
                     {
@@ -135,11 +128,10 @@ namespace XPerfDataExtensions.Syscalls
                     // preceded the trace, produces no record and is silently dropped.
                     if (this.syscallsInProgress.TryGetValue(exitThreadId, out SyscallStart syscallStart))
                     {
-                        Timestamp endTime = CursorHelpers.GetCurrentTimeStamp(cursor);
                         this.ProcessDataElement(new SyscallData
                         {
                             StartTime = syscallStart.StartTime,
-                            EndTime = endTime,
+                            EndTime = CursorHelpers.GetCurrentTimeStamp(cursor),
                             SyscallAddress = syscallStart.SyscallAddress,
                             ReturnValue = resultCode,
                             ThreadId = exitThreadId,
