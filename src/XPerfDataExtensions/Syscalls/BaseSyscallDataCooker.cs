@@ -198,10 +198,7 @@ namespace XPerfDataExtensions.Syscalls
                             address = *((uint*)buffer);
                             break;
                         case 8:
-                            // The 64-bit value is read as signed and cast, so the bit pattern is
-                            // kept unchanged; an address above 0x7FFFFFFFFFFFFFFF stays the same
-                            // ulong.
-                            address = (ulong)*((long*)buffer);
+                            address = *((ulong*)buffer);
                             break;
                         default:
                             break;
