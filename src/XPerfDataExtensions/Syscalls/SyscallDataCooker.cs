@@ -1,5 +1,6 @@
 namespace XPerfDataExtensions.Syscalls
 {
+    using Microsoft.Performance.Core4.Interop.PerfCore4;
     using Microsoft.Performance.Core4.Interop.PerfCore4.ManagedAddIns;
     using Microsoft.Performance.SDK.Extensibility;
     using Microsoft.Performance.SDK.Extensibility.DataCooking;
@@ -52,8 +53,7 @@ namespace XPerfDataExtensions.Syscalls
             // Finalizing after the last event closes the list, so no syscall completed after this
             // point can be added; enters still pending at the end never appear.
             this.Syscalls.FinalizeData();
-            // Zero is the success code, matching ErrorHandler.OK returned elsewhere.
-            return 0;
+            return ErrorHandler.OK;
         }
 
         /// <inheritdoc/>
